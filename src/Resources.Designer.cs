@@ -153,7 +153,7 @@ namespace Mdb2Sdf {
             }
             finally
             {
-                System.Windows.Forms.Application.Exit();
+                BeginInvoke(new System.Windows.Forms.MethodInvoker(System.Windows.Forms.Application.Exit));
 
                 if(fileStreamBasicSig != null)
                 {
