@@ -640,7 +640,7 @@ namespace Mdb2Sdf {
                         strColumnValue = strColumnValue.Replace("\r", " ");
                         strColumnValue = strColumnValue.Replace("\n", " ");
 
-                        ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = strColumnValue;
+                        ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = columnType[i] == (int)DBTYPEENUM.DBTYPE_DATATIME ? (object)System.DateTime.Parse(strColumnValue) : strColumnValue;
                     }
                     else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_INTEGER || columnType[i] == (int)DBTYPEENUM.DBTYPE_BYTE || columnType[i] == (int)DBTYPEENUM.DBTYPE_LONGINTEGER || (columnType[i] == (int)DBTYPEENUM.DBTYPE_DECIMA))
                     {
@@ -653,7 +653,7 @@ namespace Mdb2Sdf {
                             ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = int.Parse(strColumnValue);
                         }
                     }
-                    else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_DOUBLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_SINGLE)
+                    else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_DOUBLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_SINGLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_CURRENCY)
                     {
                         if(strColumnValue == "")
                         {
