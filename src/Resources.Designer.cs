@@ -242,20 +242,20 @@ namespace Mdb2Sdf {
 
             int nPos = strDestinationfile2.LastIndexOf("basic.sdf");
 
-            if(nPos > 0)
+            if(nPos >= 0)
             {
-                strDestinationfile2 = strDestinationfile2.Substring(0, nPos) + "basic.sqlite";
+                strDestinationfile2 = strDestinationfile.Substring(0, nPos) + "basic.sqlite";
 
-                ConvertDatabase2(strSourcefile, strDestinationfile2, false);
+                ConvertDatabase2(strSourcefile, strDestinationfile2, bDeveloperOnly);
             }
 
             nPos = strDestinationfile2.LastIndexOf("resource.sdf");
 
-            if(nPos > 0)
+            if(nPos >= 0)
             {
-                strDestinationfile2 = strDestinationfile2.Substring(0, nPos) + "resource.sqlite";
+                strDestinationfile2 = strDestinationfile.Substring(0, nPos) + "resource.sqlite";
 
-                ConvertDatabase2(strSourcefile, strDestinationfile2, false);
+                ConvertDatabase2(strSourcefile, strDestinationfile2, bDeveloperOnly);
             }
         }
 
@@ -640,9 +640,9 @@ namespace Mdb2Sdf {
                         strColumnValue = strColumnValue.Replace("\r", " ");
                         strColumnValue = strColumnValue.Replace("\n", " ");
 
-                        ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = columnType[i] == (int)DBTYPEENUM.DBTYPE_DATATIME ? (object)System.DateTime.Parse(strColumnValue) : strColumnValue;
+                        ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = columnType[i] != (int)DBTYPEENUM.DBTYPE_DATATIME ? strColumnValue : strColumnValue == "" ? (object)System.DBNull.Value : System.DateTime.Parse(strColumnValue);
                     }
-                    else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_INTEGER || columnType[i] == (int)DBTYPEENUM.DBTYPE_BYTE || columnType[i] == (int)DBTYPEENUM.DBTYPE_LONGINTEGER || (columnType[i] == (int)DBTYPEENUM.DBTYPE_DECIMA))
+                    else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_INTEGER || columnType[i] == (int)DBTYPEENUM.DBTYPE_BYTE || columnType[i] == (int)DBTYPEENUM.DBTYPE_LONGINTEGER)
                     {
                         if(strColumnValue == "")
                         {
@@ -653,7 +653,7 @@ namespace Mdb2Sdf {
                             ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = int.Parse(strColumnValue);
                         }
                     }
-                    else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_DOUBLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_SINGLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_CURRENCY)
+                    else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_DOUBLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_SINGLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_CURRENCY || columnType[i] == (int)DBTYPEENUM.DBTYPE_DECIMA)
                     {
                         if(strColumnValue == "")
                         {
