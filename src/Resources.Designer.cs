@@ -535,14 +535,14 @@ namespace Mdb2Sdf {
 
                         break;
 
-                    case DBTYPEENUM.DBTYPE_DECIMA:
+                    case DBTYPEENUM.DBTYPE_DECIMAL:
                         createDestinationTableCommandText += "[REAL] ";
 
                         sQLiteParameter[i].DbType = System.Data.DbType.Decimal;
 
                         break;
 
-                    case DBTYPEENUM.DBTYPE_DATATIME:
+                    case DBTYPEENUM.DBTYPE_DATETIME:
                         createDestinationTableCommandText += "[REAL] ";
 
                         sQLiteParameter[i].DbType = System.Data.DbType.DateTime;
@@ -633,14 +633,14 @@ namespace Mdb2Sdf {
                 {
                     strColumnValue = pIDataReader[columnName[i]].ToString();
 
-                    if(columnType[i] == (int)DBTYPEENUM.DBTYPE_TEXT || columnType[i] == (int)DBTYPEENUM.DBTYPE_DATATIME)
+                    if(columnType[i] == (int)DBTYPEENUM.DBTYPE_TEXT || columnType[i] == (int)DBTYPEENUM.DBTYPE_DATETIME)
                     {
                         strColumnValue = strColumnValue.Replace("'", "'");
                         strColumnValue = strColumnValue.Replace("\0", " ");
                         strColumnValue = strColumnValue.Replace("\r", " ");
                         strColumnValue = strColumnValue.Replace("\n", " ");
 
-                        ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = columnType[i] != (int)DBTYPEENUM.DBTYPE_DATATIME ? strColumnValue : strColumnValue == "" ? (object)System.DBNull.Value : System.DateTime.Parse(strColumnValue);
+                        ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = columnType[i] != (int)DBTYPEENUM.DBTYPE_DATETIME ? strColumnValue : strColumnValue == "" ? (object)System.DBNull.Value : System.DateTime.Parse(strColumnValue);
                     }
                     else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_INTEGER || columnType[i] == (int)DBTYPEENUM.DBTYPE_BYTE || columnType[i] == (int)DBTYPEENUM.DBTYPE_LONGINTEGER)
                     {
@@ -653,7 +653,7 @@ namespace Mdb2Sdf {
                             ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = int.Parse(strColumnValue);
                         }
                     }
-                    else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_DOUBLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_SINGLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_CURRENCY || columnType[i] == (int)DBTYPEENUM.DBTYPE_DECIMA)
+                    else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_DOUBLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_SINGLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_CURRENCY || columnType[i] == (int)DBTYPEENUM.DBTYPE_DECIMAL)
                     {
                         if(strColumnValue == "")
                         {
@@ -790,17 +790,17 @@ namespace Mdb2Sdf {
             /// <summary>
             /// Decimal declaration of the data type
             /// </summary>
-            DBTYPE_DECIMA = 131,
+            DBTYPE_DECIMAL = 131,
             /// <summary>
             /// Date time declaration of the data type
             /// </summary>
-            DBTYPE_DATATIME = 7,
+            DBTYPE_DATETIME = 7,
             /// <summary>
             /// Currency declaration of the data type
             /// </summary>
             DBTYPE_CURRENCY = 6,
             /// <summary>
-            /// Yes nno declaration of the data type
+            /// Yes no declaration of the data type
             /// </summary>
             DBTYPE_YESNO = 11,
         }
