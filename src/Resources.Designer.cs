@@ -298,10 +298,10 @@ namespace Mdb2Sdf {
                 cnSource.Open();
                 cnDestination.Open();
 
-                System.Data.SQLite.SQLiteCommand sQLiteCommand = cnDestination.CreateCommand();
+                System.Data.SQLite.SQLiteCommand vacuumCommand = cnDestination.CreateCommand();
 
-                sQLiteCommand.CommandText = "vacuum";
-                sQLiteCommand.ExecuteNonQuery();
+                vacuumCommand.CommandText = "vacuum";
+                vacuumCommand.ExecuteNonQuery();
 
                 commandDestination.Connection = cnDestination;
 
@@ -437,9 +437,9 @@ namespace Mdb2Sdf {
             commandSource.CommandText = "SELECT * FROM " + strTableName;
 
             // get table schema
-            System.Data.DataTable p_data_table = cnSource.GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Columns, new object [] {null, null, strTableName});
+            System.Data.DataTable columnDataTable = cnSource.GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Columns, new object [] {null, null, strTableName});
 
-            int nColumnCount = p_data_table.Rows.Count;
+            int nColumnCount = columnDataTable.Rows.Count;
 
             string[] columnName = new string[nColumnCount];
             int[] columnType = new int[nColumnCount];
@@ -448,7 +448,7 @@ namespace Mdb2Sdf {
 
             System.Data.SQLite.SQLiteTransaction transactionDestination = null;
 
-            System.Data.SQLite.SQLiteParameter[] sQLiteParameter = new System.Data.SQLite.SQLiteParameter[nColumnCount];
+            System.Data.SQLite.SQLiteParameter[] parameterDestination = new System.Data.SQLite.SQLiteParameter[nColumnCount];
 
             // create the destination table create script
             string createDestinationTableCommandText = "CREATE TABLE [" + strTableName + "] (";
@@ -459,7 +459,7 @@ namespace Mdb2Sdf {
             // create the destination table insert script
             string insertDestinationTableCommandText = "INSERT INTO [" + strTableName + "] (";
 
-            System.Data.OleDb.OleDbDataReader pIDataReader;
+            System.Data.OleDb.OleDbDataReader readerSource;
 
             // clear all parameter
             commandDestination.Parameters.Clear();
@@ -467,17 +467,17 @@ namespace Mdb2Sdf {
             // process column
             for(int i = 0; i<nColumnCount; i++)
             {
-                System.Data.DataRow dr = p_data_table.Rows[i];
+                System.Data.DataRow dr = columnDataTable.Rows[i];
 
                 // get column name and type of the current table
                 columnName[i] = dr["COLUMN_NAME"].ToString();
                 columnType[i] = System.Convert.ToInt32(dr["DATA_TYPE"].ToString());
 
-                sQLiteParameter[i] = new System.Data.SQLite.SQLiteParameter();
+                parameterDestination[i] = new System.Data.SQLite.SQLiteParameter();
 
-                sQLiteParameter[i].ParameterName = columnName[i];
+                parameterDestination[i].ParameterName = columnName[i];
 
-                commandDestination.Parameters.Add(sQLiteParameter[i]);
+                commandDestination.Parameters.Add(parameterDestination[i]);
 
                 if(i < nColumnCount - 1)
                 {
@@ -496,70 +496,70 @@ namespace Mdb2Sdf {
                         // create destination table column and data type for string
                         createDestinationTableCommandText += "[VARCHAR] (" + dr["CHARACTER_MAXIMUM_LENGTH"].ToString() + ") ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.String;
+                        parameterDestination[i].DbType = System.Data.DbType.String;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_BYTE:
                         createDestinationTableCommandText += "[INTEGER] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.Byte;
+                        parameterDestination[i].DbType = System.Data.DbType.Byte;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_INTEGER:
                         createDestinationTableCommandText += "[INTEGER] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.Int16;
+                        parameterDestination[i].DbType = System.Data.DbType.Int16;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_LONGINTEGER:
                         createDestinationTableCommandText += "[INTEGER] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.Int32;
+                        parameterDestination[i].DbType = System.Data.DbType.Int32;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_SINGLE:
                         createDestinationTableCommandText += "[REAL] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.Single;
+                        parameterDestination[i].DbType = System.Data.DbType.Single;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_DOUBLE:
                         createDestinationTableCommandText += "[REAL] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.Double;
+                        parameterDestination[i].DbType = System.Data.DbType.Double;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_DECIMAL:
                         createDestinationTableCommandText += "[REAL] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.Decimal;
+                        parameterDestination[i].DbType = System.Data.DbType.Decimal;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_DATETIME:
                         createDestinationTableCommandText += "[REAL] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.DateTime;
+                        parameterDestination[i].DbType = System.Data.DbType.DateTime;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_CURRENCY:
                         createDestinationTableCommandText += "[REAL] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.Currency;
+                        parameterDestination[i].DbType = System.Data.DbType.Currency;
 
                         break;
 
                     case DBTYPEENUM.DBTYPE_YESNO:
                         createDestinationTableCommandText += "[INTEGER] ";
 
-                        sQLiteParameter[i].DbType = System.Data.DbType.Byte;
+                        parameterDestination[i].DbType = System.Data.DbType.Byte;
 
                         break;
                 }
@@ -610,9 +610,9 @@ namespace Mdb2Sdf {
             // create or clear destination table
             commandDestination.ExecuteNonQuery();
 
-            pIDataReader = commandSource.ExecuteReader();
+            readerSource = commandSource.ExecuteReader();
 
-            bHasDataInProcessing = pIDataReader.HasRows;
+            bHasDataInProcessing = readerSource.HasRows;
 
             if(bHasDataInProcessing == true)
             {
@@ -624,14 +624,14 @@ namespace Mdb2Sdf {
             }
 
             // for-each record
-            while(pIDataReader.Read())
+            while(readerSource.Read())
             {
                 string strColumnValue;
 
                 // for-each column of the current table
                 for(int i = 0; i<nColumnCount; i++)
                 {
-                    strColumnValue = pIDataReader[columnName[i]].ToString();
+                    strColumnValue = readerSource[columnName[i]].ToString();
 
                     if(columnType[i] == (int)DBTYPEENUM.DBTYPE_TEXT || columnType[i] == (int)DBTYPEENUM.DBTYPE_DATETIME)
                     {
@@ -686,7 +686,7 @@ namespace Mdb2Sdf {
             }
 
             // close connection to the reader
-            pIDataReader.Close();
+            readerSource.Close();
 
             // commit
             if(bHasDataInProcessing == true)
