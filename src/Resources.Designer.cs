@@ -140,7 +140,7 @@ namespace Mdb2Sdf {
 
                 if(m_bBlackBox)
                 {
-                    System.Diagnostics.Process pr = System.Diagnostics.Process.Start("FileUpload.exe", "1");
+                    System.Diagnostics.Process.Start("FileUpload.exe", "1");
                 }
             }
             catch(System.Exception ex)
@@ -640,44 +640,44 @@ namespace Mdb2Sdf {
                         strColumnValue = strColumnValue.Replace("\r", " ");
                         strColumnValue = strColumnValue.Replace("\n", " ");
 
-                        ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = columnType[i] != (int)DBTYPEENUM.DBTYPE_DATETIME ? strColumnValue : strColumnValue == "" ? (object)System.DBNull.Value : System.DateTime.Parse(strColumnValue);
+                        commandDestination.Parameters[i].Value = columnType[i] != (int)DBTYPEENUM.DBTYPE_DATETIME ? strColumnValue : strColumnValue == "" ? (object)System.DBNull.Value : System.DateTime.Parse(strColumnValue);
                     }
                     else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_INTEGER || columnType[i] == (int)DBTYPEENUM.DBTYPE_BYTE || columnType[i] == (int)DBTYPEENUM.DBTYPE_LONGINTEGER)
                     {
                         if(strColumnValue == "")
                         {
-                            ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = 0;
+                            commandDestination.Parameters[i].Value = 0;
                         }
                         else
                         {
-                            ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = int.Parse(strColumnValue);
+                            commandDestination.Parameters[i].Value = int.Parse(strColumnValue);
                         }
                     }
                     else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_DOUBLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_SINGLE || columnType[i] == (int)DBTYPEENUM.DBTYPE_CURRENCY || columnType[i] == (int)DBTYPEENUM.DBTYPE_DECIMAL)
                     {
                         if(strColumnValue == "")
                         {
-                            ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = 0d;
+                            commandDestination.Parameters[i].Value = 0d;
                         }
                         else
                         {
-                            ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = double.Parse(strColumnValue);
+                            commandDestination.Parameters[i].Value = double.Parse(strColumnValue);
                         }
                     }
                     else if(columnType[i] == (int)DBTYPEENUM.DBTYPE_YESNO)
                     {
                         if(strColumnValue == "True")
                         {
-                            ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = 1;
+                            commandDestination.Parameters[i].Value = 1;
                         }
                         else
                         {
-                            ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = 0;
+                            commandDestination.Parameters[i].Value = 0;
                         }
                     }
                     else
                     {
-                        ((System.Data.SQLite.SQLiteParameter)commandDestination.Parameters[i]).Value = "";
+                        commandDestination.Parameters[i].Value = "";
                     }
                 }
 
